@@ -16,7 +16,7 @@ public class PayCenter : MonoBehaviour {
     private static Action<int, string> ChargeCompletCallBack = null;
 
     public static string GetPayCenterServerAddress() {
-        return "https://paymentcenter.payments.example/api/v1/";//线上
+        return Environment.GetEnvironmentVariable("PAYCENTER_SERVER_ADDRESS") ?? "https://paymentcenter.payments.example/api/v1/";//线上
     }
 
     public static string GetPayCenterAppKey() {
