@@ -48,7 +48,6 @@ public class PayCenter : MonoBehaviour {
             }
         }
 
-        Encoding encoding = Encoding.GetEncoding("UTF-8");
         StringBuilder signString = new StringBuilder();
 
 
@@ -126,16 +125,14 @@ public class PayCenter : MonoBehaviour {
         int x4 = UnityEngine.Random.Range(0, s.Length);
         int x5 = UnityEngine.Random.Range(0, s.Length);
         int x6 = UnityEngine.Random.Range(0, s.Length);
-        string str = s[x1].ToString() + s[x2] + s[x3] + s[x4] + s[x5] + s[x6];
-
-        return str;
+        return s[x1].ToString() + s[x2] + s[x3] + s[x4] + s[x5] + s[x6];
     }
 
     public static Dictionary<string, string> MergeDictionary(Dictionary<string, string> first, Dictionary<string, string> second) {
-        if ((object)first == null) {
+        if (first == null) {
             first = new Dictionary<string, string>();
         }
-        if ((object)second == null) {
+        if (second == null) {
             return first;
         }
 
