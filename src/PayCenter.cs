@@ -203,7 +203,7 @@ public class PayCenter : MonoBehaviour {
         };
 
         //请求订单信息
-        RequestPayOrderInformation(dic, (code, message, data) => {
+        RequestPayOrderInformation(dic, (code, message, app_order_id) => {
 
             if (code != 0) {
                 complete(777, message);
@@ -216,7 +216,6 @@ public class PayCenter : MonoBehaviour {
                 return;
             }
 
-            string app_order_id = data;
             string callback_url = GetChargeCallbackUrl();
 
             Dictionary<string, string> args = new Dictionary<string, string>()
@@ -268,7 +267,7 @@ public class PayCenter : MonoBehaviour {
         };
 
         //请求订单信息
-        RequestPayOrderInformation(dic, (code, message, order_id) => {
+        RequestPayOrderInformation(dic, (code, message, app_order_id) => {
 
             if (code != 0) {
                 complete(777, message);
@@ -282,7 +281,6 @@ public class PayCenter : MonoBehaviour {
             }
 
 
-            string app_order_id = order_id;
             string callback_url = GetChargeCallbackUrl();
 
             Dictionary<string, string> args = new Dictionary<string, string>()
@@ -361,10 +359,10 @@ public class PayCenter : MonoBehaviour {
             if (complete != null) complete(1, "wait_form");
         } else if (step == "complete") {
 
-            int status2 = data.GetInt("status", -1);
-            if (status2 == 3) {
+            int orderStatus = data.GetInt("status", -1);
+            if (orderStatus == 3) {
                 QueryApiChargeInfo(complete);
-            } else if (status2 == 2) {
+            } else if (orderStatus == 2) {
                 string message = data.GetString("error_msg", kChargeFailedMessage);
                 if (complete != null) complete(777, message);
                 QueryApiChargeInfo(null);
@@ -503,12 +501,12 @@ public class PayCenter : MonoBehaviour {
                 string app_order_id = data.GetString("app_order_id", "");
                 string order_no = data.GetString("order_no", "");
 
-                int status2 = data.GetInt("status", -1);
-                if (status2 == 3) {
+                int orderStatus = data.GetInt("status", -1);
+                if (orderStatus == 3) {
                     Debug.Log("支付complete,查询后台数据");
                     if (complete != null) complete(3, "");
 
-                } else if (status2 == 2) {
+                } else if (orderStatus == 2) {
                     string message = data.GetString("error_msg", kChargeFailedMessage);
                     if (complete != null) complete(777, message);
                 } else {
